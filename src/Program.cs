@@ -1,9 +1,10 @@
 using System;
+using System.Reflection;
 using Lorlarix.Api;
 
 namespace testJson {
     class Program {
-      private static string serverUrl   = "http://203.0.113.10:30011";
+      private static string serverUrl   = Environment.GetEnvironmentVariable("LORLARIX_SERVER_URL") ?? "http://203.0.113.10:30011";
       private static string appKey      = "YOUR_APP_KEY";
       private static string appSecret   = "YOUR_APP_SECRET";
 
@@ -13,7 +14,7 @@ namespace testJson {
       private static string accessToken = "YOUR_ACCESS_TOKEN";
 
         public static void Main(string[] args) {
-            TestTradePayCreateRequest();
+            typeof(Program).GetMethod(args.Length > 0 ? args[0] : "TestTradePayCreateRequest", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 
             Console.Write("Press any key to continue . . . ");
             Console.ReadKey(true);
