@@ -132,8 +132,7 @@ namespace testJson {
         private static void TestPayResultResponse()
         {
             TradePayResultResponse response = new TradePayResultResponse();
-            string body = "{\"userId\": \"1000000000000000001\", \"sign\": \"\", \"result\": \"SUCCESS\", \"tradeNo\": \"No_1434041804\", \"notifyTime\": \"20150612005659\", \"tradeService\": \"sampleService\", \"tradeCreateTime\": \"20150612005644\", \"charset\": \"UTF-8\", \"attach\": null, \"tradeName\": \"sampleTradeName\", \"sellerId\": \"YOUR_SELLER_ID\", \"tradeStatus\": \"TRADE_SUCCESS\", \"tradeDesc\": \"desc\", \"totalFee\": 0.01, \"appKey\": \"31415926\", \"timestamp\": 1434041819, \"tradeSuccessTime\": \"20150612005800\", \"paymentType\": \"alipay\", \"cashFee\": 0.01, \"settleFee\": 0.01, \"signType\": \"RSA\", \"apiVersion\": \"1.0\", \"notifyId\": \"782f07d3-f8c4-4af2-9eb7-3fd022a39d4e\"}";
-            response.Body = body;
+            response.Body = "{\"userId\": \"1000000000000000001\", \"sign\": \"\", \"result\": \"SUCCESS\", \"tradeNo\": \"No_1434041804\", \"notifyTime\": \"20150612005659\", \"tradeService\": \"sampleService\", \"tradeCreateTime\": \"20150612005644\", \"charset\": \"UTF-8\", \"attach\": null, \"tradeName\": \"sampleTradeName\", \"sellerId\": \"YOUR_SELLER_ID\", \"tradeStatus\": \"TRADE_SUCCESS\", \"tradeDesc\": \"desc\", \"totalFee\": 0.01, \"appKey\": \"31415926\", \"timestamp\": 1434041819, \"tradeSuccessTime\": \"20150612005800\", \"paymentType\": \"alipay\", \"cashFee\": 0.01, \"settleFee\": 0.01, \"signType\": \"RSA\", \"apiVersion\": \"1.0\", \"notifyId\": \"782f07d3-f8c4-4af2-9eb7-3fd022a39d4e\"}";
             response.ParseFrom();
             bool success = SecurityUtils.VerifySign(response.Parameters, appSecret, "lorlarix_rsa_public_key.pem");
             if (success)
@@ -144,8 +143,7 @@ namespace testJson {
 
         private static void TestTradeRefundResultResponse() {
             TradeRefundApplyResponse response = new TradeRefundApplyResponse();
-            string body = "{\"userId\": \"1000000000000000001\", \"sign\": \"\", \"result\": \"SUCCESS\", \"tradeNo\": \"No_1434041804\", \"notifyTime\": \"20150612005659\", \"tradeService\": \"sampleService\", \"tradeCreateTime\": \"20150612005644\", \"charset\": \"UTF-8\", \"attach\": null, \"tradeName\": \"sampleTradeName\", \"sellerId\": \"YOUR_SELLER_ID\", \"tradeStatus\": \"TRADE_SUCCESS\", \"tradeDesc\": \"desc\", \"totalFee\": 0.01, \"appKey\": \"31415926\", \"timestamp\": 1434041819, \"tradeSuccessTime\": \"20150612005800\", \"paymentType\": \"alipay\", \"cashFee\": 0.01, \"settleFee\": 0.01, \"signType\": \"RSA\", \"apiVersion\": \"1.0\", \"notifyId\": \"782f07d3-f8c4-4af2-9eb7-3fd022a39d4e\"}";
-            response.Body = body;
+            response.Body = "{\"userId\": \"1000000000000000001\", \"sign\": \"\", \"result\": \"SUCCESS\", \"tradeNo\": \"No_1434041804\", \"notifyTime\": \"20150612005659\", \"tradeService\": \"sampleService\", \"tradeCreateTime\": \"20150612005644\", \"charset\": \"UTF-8\", \"attach\": null, \"tradeName\": \"sampleTradeName\", \"sellerId\": \"YOUR_SELLER_ID\", \"tradeStatus\": \"TRADE_SUCCESS\", \"tradeDesc\": \"desc\", \"totalFee\": 0.01, \"appKey\": \"31415926\", \"timestamp\": 1434041819, \"tradeSuccessTime\": \"20150612005800\", \"paymentType\": \"alipay\", \"cashFee\": 0.01, \"settleFee\": 0.01, \"signType\": \"RSA\", \"apiVersion\": \"1.0\", \"notifyId\": \"782f07d3-f8c4-4af2-9eb7-3fd022a39d4e\"}";
             response.ParseFrom();
             bool success = SecurityUtils.VerifySign(response.Parameters, appSecret, "lorlarix_rsa_public_key.pem");
             if (success)
